@@ -167,6 +167,7 @@ namespace FEILoggingLogViewerPlugin.Tests
             model.AddLogFiles(new[] { a }, NoProgress, NoStop);
 
             Assert.True(model.UnwatchFile(a));
+            new FileStream(a, FileMode.Open, FileAccess.Read, FileShare.None).Dispose();
             Log(a, Messages(1));
 
             Assert.Empty(model.Refresh(NoStop).LogModels);

@@ -177,8 +177,11 @@ namespace FEILoggingLogViewerPlugin
 
         protected override bool UnwatchFile(string fileName)
         {
-            // Just remove it from the Files dictionary. There should not be a file system watcher solely for a certain file.
-            Files.Remove(fileName);
+            // Remove it from the Files dictionary and close its reader. There should not be a file system watcher solely for a certain file.
+            if (Files.Remove(fileName, out var fileDetails))
+            {
+                CloseLogFile(fileDetails);
+            }
             return true;
         }
 
