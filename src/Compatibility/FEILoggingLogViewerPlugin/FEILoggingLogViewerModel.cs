@@ -323,7 +323,7 @@ namespace FEILoggingLogViewerPlugin
             try
             {
                 refreshStopWatch.Start();
-                var refreshResult = logFileDetails.LogFileReader.Refresh((int) logFileDetails.CurrentIndex, (int) logFileDetails.TopIndex);
+                var refreshResult = logFileDetails.LogFileReader.Refresh(logFileDetails.CurrentIndex, logFileDetails.TopIndex);
                 refreshStopWatch.Stop();
 
                 if (refreshResult.NewItemsAdded)
