@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -95,7 +94,6 @@ namespace FEILoggingLogViewerPlugin
         protected override LogFilesDetails AddLogFiles(ICollection<string> fileNames, Action<ProgressDetails> setProgress, Func<bool> cancel, bool skipCompatibilityCheck = false)
         {
             var logModels = new List<ILogModel>();
-            var stopWatch = Stopwatch.StartNew();
             var compatibleFileNames = skipCompatibilityCheck ? fileNames : fileNames.Where(IsFileCompatible).ToList();
             var fileNamesToAdd = compatibleFileNames.Except(Files.Keys, StringComparer.OrdinalIgnoreCase).ToList();
             var combinedProgress = new CombinedProgress<string>(fileNamesToAdd, setProgress);
@@ -117,10 +115,8 @@ namespace FEILoggingLogViewerPlugin
                 }
             });
             
-            stopWatch.Stop();
             combinedProgress.Complete();
 
-            var _ = logModels.Any();
             ActiveLogModelsCounter.Reset(nameof(FEILoggingLogViewerModel));
 
             return (logModels, GetAllLogFileDetails());
@@ -129,7 +125,6 @@ namespace FEILoggingLogViewerPlugin
         protected override LogFilesDetails Refresh(Func<bool> cancel)
         {
             var logModels = new List<ILogModel>();
-            var stopWatch = Stopwatch.StartNew();
 
             Parallel.ForEach(Files.Values, new ParallelOptions { MaxDegreeOfParallelism = HostingEnvironment.MaxDegreeOfParallelism}, item =>
             {
@@ -141,7 +136,6 @@ namespace FEILoggingLogViewerPlugin
                 }
             });
 
-            var _ = logModels.Any();
             ActiveLogModelsCounter.Reset(nameof(FEILoggingLogViewerModel));
 
             return (logModels, GetAllLogFileDetails());
@@ -315,16 +309,11 @@ namespace FEILoggingLogViewerPlugin
          
         private IEnumerable<ILogModel> GetLogModels(FEILogFileDetails logFileDetails, Action<ProgressDetails> setProgress, Func<bool> cancel)
         {
-            var stopWatch = Stopwatch.StartNew();
             var logModels = new List<ILogModel>();
-
-            var refreshStopWatch = new Stopwatch();
 
             try
             {
-                refreshStopWatch.Start();
                 var refreshResult = logFileDetails.LogFileReader.Refresh(logFileDetails.CurrentIndex, logFileDetails.TopIndex);
-                refreshStopWatch.Stop();
 
                 if (refreshResult.NewItemsAdded)
                 {
@@ -337,8 +326,6 @@ namespace FEILoggingLogViewerPlugin
             {
                 // Ignore
             }
-            
-            stopWatch.Stop();
 
             return logModels;
         }
