@@ -580,13 +580,13 @@ namespace FEILoggingLogViewerPlugin
                     var isAlreadyLoaded = Files.Keys.Any(x => x == args.FullPath);
                     if (isAlreadyLoaded) return;
 
-                    var logModel = OpenLogFile(args.FullPath);
-                    if (logModel.IsEmpty)
+                    var logFileDetails = OpenLogFile(args.FullPath);
+                    if (logFileDetails.IsEmpty)
                     {
                         return;
                     }
 
-                    Files.Add(args.FullPath, logModel);
+                    Files.Add(args.FullPath, logFileDetails);
                 }, DispatcherPriority.Low);
             }
         }
